@@ -13,13 +13,8 @@ using System.Web.UI.HtmlControls;
 
 public partial class PPortal_NewAppointment : System.Web.UI.Page
 {
-    private static string FilterLiteral(string value)
-    {
-        return value == null ? "" : value.Replace("'", "''");
-    }
-
-    [System.Web.Services.WebMethod]
-    private static string AppWeekView(Dictionary<string, string> Data, string TimeFormatCAS)
+    [System.Web.Services.WebMethod(EnableSession = true)]
+    public static string AppWeekView(Dictionary<string, string> Data, string TimeFormatCAS)
     {
         HospitalDto hodto = new HospitalDto();
         HospitalBLL BLLHospital = new HospitalBLL();
@@ -82,7 +77,7 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page
             strAppWeekView.Append("<div style='width:100%; overflow:visible'>");
             for (j = 0; j <= copingdays; j++)
             {
-                if (DateTime.Compare(SearchDate, AppFutBookingMaxDate) >= 0)
+                if (DateTime.Compare(SearchDate.AddDays(j), AppFutBookingMaxDate) >= 0)
                 {
                     bCurDays = false;
                     break;

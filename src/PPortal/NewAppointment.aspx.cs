@@ -20,7 +20,8 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page, System.Web.Ses
         return value == null ? null : value.Replace("'", "''");
     }
 
-    private static string AppDayView(System.Collections.Generic.Dictionary<string, string> Data,string TimeFormatCAS)
+    [System.Web.Services.WebMethod(EnableSession = true)]
+    public static string AppDayView(System.Collections.Generic.Dictionary<string, string> Data,string TimeFormatCAS)
     {
         DateTime SelectedDate = System.DateTime.Today;
         var AppointmentBLL = new AppointmentBLL();

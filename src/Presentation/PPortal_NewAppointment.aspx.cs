@@ -7,8 +7,8 @@ using System.Web.UI.WebControls;
 using System.Data;
 using System.Web.Services;
 using System.Web.Script.Serialization;
-using Cylaza.Mediware.CAS.Domain;
-using Cylaza.Mediware.CAS.Core;
+using Cylaza.Sysatro.CAS.Domain;
+using Cylaza.Sysatro.CAS.Core;
 using System.Globalization;
 using System.Text;
 using System.Net.NetworkInformation;
@@ -17,7 +17,8 @@ using Microsoft.VisualBasic;
 public partial class PPortal_NewAppointment : System.Web.UI.Page
 {
 
-    private static string AppToken_DayView(Dictionary<string, string> Data)
+    [WebMethod(EnableSession = true)]
+    public static string AppToken_DayView(Dictionary<string, string> Data)
     {
         string sReturn = "";
         AppointmentBLL blllocal = new AppointmentBLL();

@@ -14,8 +14,8 @@ using System.Data;
 
 public partial class PPortal_NewAppointment : System.Web.UI.Page
 {
-    [System.Web.Services.WebMethod()]
-    private static System.String AppWeek_Token_View(System.Collections.Generic.Dictionary<string, string> Data, string TimeFormatCAS)
+    [System.Web.Services.WebMethod(EnableSession = true)]
+    public static System.String AppWeek_Token_View(System.Collections.Generic.Dictionary<string, string> Data, string TimeFormatCAS)
     {
         string returnvalue;
         try

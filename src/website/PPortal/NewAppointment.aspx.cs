@@ -10,15 +10,16 @@ using System.Web.UI.HtmlControls;
 using System.Data.Common;
 using System.Collections.Generic;
 using System.Globalization;
-using Cylaza.Mediware.CAS.Domain;
-using Cylaza.Mediware.CAS.Core;
+using Cylaza.Sysatro.CAS.Domain;
+using Cylaza.Sysatro.CAS.Core;
 using System.Text;
 using Microsoft.VisualBasic;
 
 public partial class PPortal_NewAppointment : System.Web.UI.Page, System.Web.SessionState.IRequiresSessionState
 {
 
-    private static string AppToken_DayView_New(Dictionary<string, string> Data, string TimeFormatCAS)
+    [System.Web.Services.WebMethod(EnableSession = true)]
+    public static string AppToken_DayView_New(Dictionary<string, string> Data, string TimeFormatCAS)
     {
         AppointmentBLL objAppointmentBLL = new AppointmentBLL();
         AppBlockBLL objAppblockblll = new AppBlockBLL();
@@ -303,14 +304,36 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page, System.Web.Ses
         return dayViewHtml;
     }
 
+    protected void Page_Load(object sender, EventArgs e)
+    {
+        if (Session["PortalPatient"] == null)
+        {
+            Response.Redirect("~/SignIn.ashx");
+            return;
+        }
+        if (!IsPostBack)
+        {
+            cmbDoctor.DataSource = new DoctorBLL().GetDatatable("", "", "", "");
+            cmbDoctor.DataTextField = "DocName";
+            cmbDoctor.DataValueField = "DoCode";
+            cmbDoctor.DataBind();
+            cmbDoctor.Items.Insert(0, new ListItem("Select Doctor", "0"));
+            cmbPatient.DataSource = new PatientBLL().GetPatientById(Session["PortalPatient"].ToString(), "", "", "", "");
+            cmbPatient.DataTextField = "PatientName";
+            cmbPatient.DataValueField = "PatientNo";
+            cmbPatient.DataBind();
+            LoadPatientPhoto();
+        }
+    }
+
     private void LoadPatientPhoto()
     {
-        Cylaza.Mediware.CAS.Core.HospitalSettingsDto objHospitalSettings = new Cylaza.Mediware.CAS.Domain.SettingsBLL().GetHospitalSettings();
+        Cylaza.Sysatro.CAS.Core.HospitalSettingsDto objHospitalSettings = new Cylaza.Sysatro.CAS.Domain.SettingsBLL().GetHospitalSettings();
 
         if (Session["PortalPatient"].ToString().Trim().Length > 0)
         {
             DataTable dtpatients;
-            dtpatients = new Cylaza.Mediware.CAS.Domain.PatientBLL().GetPatientById(cmbPatient.SelectedValue, "", "", "", "");
+            dtpatients = new Cylaza.Sysatro.CAS.Domain.PatientBLL().GetPatientById(cmbPatient.SelectedValue, "", "", "", "");
 
             if (!(dtpatients.Rows[0]["PatientPhoto"] is DBNull))
             {
