@@ -167,6 +167,7 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page
                                     strFilter = "[AB_DoctorCode]='" + FilterLiteral(Data["Doctor"]) + "' and ";
                                     strFilter = strFilter + Conversion.Val(dt1.ToString("HHmm", System.Globalization.CultureInfo.InvariantCulture)) + " >= [AB_AppNFrom] and ";
                                     strFilter = strFilter + Conversion.Val(dt1.ToString("HHmm", System.Globalization.CultureInfo.InvariantCulture)) + " <= [AB_AppNTo] ";
+                                    strFilter = strFilter + " AND [AB_AppFrom] >= '" + SearchDate.AddDays(j).ToString("d") + "' AND [AB_AppFrom] < '" + SearchDate.AddDays(j + 1).ToString("d") + "'";
                                     DataRow[] blkslots = dtAppointmentBlocking.Select(strFilter);
                                     if ((Enumerable.Count(blkslots) > 0))
                                     {
