@@ -24,7 +24,8 @@ install_missing() {
 start_database() {
     local pgbin
     pgbin=$(ls -d /usr/lib/postgresql/*/bin | sort -V | tail -n 1)
-    install -d -o postgres "$state" "$state/pgdata"
+    install -d -o postgres "$state"
+    install -d -m 700 -o postgres "$state/pgdata"
     if [ ! -s "$state/pgdata/PG_VERSION" ]; then
         runuser -u postgres -- "$pgbin/initdb" -D "$state/pgdata" -A trust -U postgres >/dev/null
     fi
