@@ -67,22 +67,14 @@ namespace Microsoft.VisualBasic
 
     public static class DateAndTime
     {
-        /// <summary>Whole days, hours, minutes or seconds from date1 to date2.</summary>
+        /// <summary>Whole minutes from date1 to date2: the one interval the page asks for.</summary>
         public static long DateDiff(DateInterval interval, DateTime date1, DateTime date2, FirstDayOfWeek dayOfWeek, FirstWeekOfYear weekOfYear)
         {
-            switch (interval)
+            if (interval != DateInterval.Minute)
             {
-                case DateInterval.Day:
-                    return (long)(date2.Date - date1.Date).TotalDays;
-                case DateInterval.Hour:
-                    return (long)(date2 - date1).TotalHours;
-                case DateInterval.Minute:
-                    return (long)(date2 - date1).TotalMinutes;
-                case DateInterval.Second:
-                    return (long)(date2 - date1).TotalSeconds;
-                default:
-                    throw new ArgumentException("DateDiff: interval not supported", "interval");
+                throw new ArgumentException("DateDiff: only DateInterval.Minute is supported", "interval");
             }
+            return (long)(date2 - date1).TotalMinutes;
         }
     }
 
