@@ -21,9 +21,13 @@ install_missing() {
     fi
 }
 
+pg_bin() {
+    ls -d /usr/lib/postgresql/*/bin | sort -V | tail -n 1
+}
+
 start_database() {
     local pgbin
-    pgbin=$(ls -d /usr/lib/postgresql/*/bin | sort -V | tail -n 1)
+    pgbin=$(pg_bin)
     install -d -o postgres "$state"
     install -d -m 700 -o postgres "$state/pgdata"
     if [ ! -s "$state/pgdata/PG_VERSION" ]; then
@@ -93,7 +97,7 @@ case "${1:-}" in
         ;;
     stop)
         stop_site
-        runuser -u postgres -- "$(ls -d /usr/lib/postgresql/*/bin | sort -V | tail -n 1)/pg_ctl" -D "$state/pgdata" stop
+        runuser -u postgres -- "$(pg_bin)/pg_ctl" -D "$state/pgdata" stop
         ;;
     *)
         echo "usage: $0 start|test|stop" >&2
