@@ -45,7 +45,7 @@ start_database() {
 
 stop_site() {
     [ -f "$state/nginx.pid" ] && nginx -c "$state/nginx.conf" -s stop 2>/dev/null || true
-    pkill -f "fastcgi-mono-server4.exe" 2>/dev/null || true
+    [ -f "$state/fastcgi.pid" ] && { kill "$(cat "$state/fastcgi.pid")" 2>/dev/null || true; rm -f "$state/fastcgi.pid"; }
     sleep 1
 }
 
@@ -54,6 +54,7 @@ start_site() {
     stop_site
     nohup fastcgi-mono-server4 "/applications=/:$root/src/website" /socket=tcp:127.0.0.1:9000 \
         >"$state/fastcgi.log" 2>&1 &
+    echo $! >"$state/fastcgi.pid"
     cat >"$state/nginx.conf" <<CONF
 pid $state/nginx.pid;
 error_log $state/nginx-error.log;
