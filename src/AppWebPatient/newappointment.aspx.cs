@@ -88,6 +88,8 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page
                 strAppWeekView.AppendLine("<div  class='ScheduleTitle' style=''>" + (SearchDate.AddDays(j)).ToString("dddd<br/>dd MMM yyyy", System.Globalization.CultureInfo.InvariantCulture) + "</div>");
                 Count = 1;
                 TokenNo = 1;
+                flag2 = false;
+                IsSchedule = false;
                 strAppWeekView.AppendLine("    <div class='DocDiv' id='DocDiv" + (j + 1) + "'>");
                 DataRow[] drSchedule = dtSchedule.Select("[datestring]='" + (SearchDate.AddDays(j)).ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + "'");
                 //hosp holiday//
@@ -171,7 +173,7 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page
                                     DataRow[] blkslots = dtAppointmentBlocking.Select(strFilter);
                                     if ((Enumerable.Count(blkslots) > 0))
                                     {
-                                        CoppingDays = Convert.ToInt32(DateAndTime.DateDiff(DateInterval.Minute, Convert.ToDateTime(blkslots[0]["AB_AppFrom"]), Convert.ToDateTime(blkslots[0]["AB_AppTo"]), Microsoft.VisualBasic.FirstDayOfWeek.Sunday, Microsoft.VisualBasic.FirstWeekOfYear.Jan1));
+                                        CoppingDays = Convert.ToInt32(DateAndTime.DateDiff(DateInterval.Minute, dt1, Convert.ToDateTime(blkslots[0]["AB_AppTo"]), Microsoft.VisualBasic.FirstDayOfWeek.Sunday, Microsoft.VisualBasic.FirstWeekOfYear.Jan1));
                                         Count = Convert.ToInt32((CoppingDays / Convert.ToDouble(r["SlotDuation"])) + 1);
                                         if (Count > 1)
                                         {
@@ -235,7 +237,7 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page
                                             mode = mode + " data-slot='" + dt1.ToString("HH:mm", System.Globalization.CultureInfo.InvariantCulture) + "'";
                                             mode = Convert.ToString(mode + " data-Sch='" + r["ScheduleCode"] + "'");
                                             mode += " data-mode='F'";
-                                            mode = mode + " id='divSlot" + SearchDate.ToString("yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture) + dt1.ToString("HHmm", System.Globalization.CultureInfo.InvariantCulture) + TokenNo + "'";
+                                            mode = mode + " id='divSlot" + SearchDate.AddDays(j).ToString("yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture) + dt1.ToString("HHmm", System.Globalization.CultureInfo.InvariantCulture) + TokenNo + "'";
                                             mode = mode + " data-token='" + Convert.ToString(TokenNo) + "'";
                                             mode = Convert.ToString(mode + " data-duration='" + r["SlotDuation"] + "'");
                                             if (!(Information.IsDBNull(r["OPDC_CODE"])))

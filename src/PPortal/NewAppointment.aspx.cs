@@ -162,7 +162,7 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page, System.Web.Ses
                             if (result1.Count() > 0)
                             {
                                 //blocking and slot with the current time
-                                blockingCount = Conversions.ToInteger(Operators.AddObject(Operators.DivideObject(DateAndTime.DateDiff(Microsoft.VisualBasic.DateInterval.Minute, Conversions.ToDate(result1[0]["AB_AppFrom"]), Conversions.ToDate(result1[0]["AB_AppTo"]), Microsoft.VisualBasic.FirstDayOfWeek.Sunday, Microsoft.VisualBasic.FirstWeekOfYear.Jan1), SchDr["SlotDuation"]), 1));
+                                blockingCount = Conversions.ToInteger(Operators.AddObject(Operators.DivideObject(DateAndTime.DateDiff(Microsoft.VisualBasic.DateInterval.Minute, slottime, Conversions.ToDate(result1[0]["AB_AppTo"]), Microsoft.VisualBasic.FirstDayOfWeek.Sunday, Microsoft.VisualBasic.FirstWeekOfYear.Jan1), SchDr["SlotDuation"]), 1));
 
 
                                 if (blockingCount > 1)

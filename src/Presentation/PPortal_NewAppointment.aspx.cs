@@ -74,8 +74,10 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page
                     {
                         iCTokens = iCTokens + 1;
                         iTCnt = Convert.ToInt32((iTotals < iTotalWidth ? iTotals : iTotalWidth));
+                        strCell.AppendLine("<div class='divDocOuter'>");
 
                         strCell.AppendLine("<div title='Dr. " + Strings.StrConv((item.DocName.Trim() + " (" + item.Speciality.Trim()), VbStrConv.ProperCase, 0) + ")' class='ScheduleTitle'>Dr. " + Strings.StrConv((item.DocName.Trim() + " (" + item.Speciality.Trim()), VbStrConv.ProperCase, 0) + ") on " + fn.GetDateString(dDate, "dd MMMM yyyy, dddd") + "</div>");
+                        strCell.AppendLine("    <div class='DocDiv' id='DocDiv" + iCTokens + "'>");
                         bool bSession = false;
                         int iDivCount = 0;
                         foreach (DataRow row in SchTokenDt.Select("[DO_CODE]='" + item.DoCode + "'", " CSN_STIME ASC"))

@@ -175,6 +175,7 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page
                                                 else
                                                 {
                                                     output.AppendLine("<div class='NoSlots'> No Slots Available </div>");
+                                                    TotalAppointmentCount = 0;
                                                 }
                                                 int ii = 0;
                                                 STARTSTEP = Conversions.ToInteger(Operators.SubtractObject(SSN_INETSTART, SSN_ADVSTEP));
@@ -193,8 +194,9 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page
                                                     if (Enumerable.Count(ressecexist) > 0)
                                                     {
                                                     }
-                                                    else
+                                                    else if (TotalAppointmentCount > 0)
                                                     {
+                                                        TotalAppointmentCount = TotalAppointmentCount - 1;
                                                         var slotIntervel = Information.IsDBNull(Data_1["SSN_DURATION"]) ? 1 : Data_1["SSN_DURATION"];
                                                         if (!Information.IsDBNull(Data_1["DOD_CON_STARTDT"]))
                                                         {
@@ -218,7 +220,7 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page
                                                         BtnWeekData = BtnWeekData + " data-session='" + Data_1["CS_CODE"] + "'";
                                                         BtnWeekData = BtnWeekData + " data-token='" + Conversions.ToString(STARTSTEP) + "'";
                                                         BtnWeekData = BtnWeekData + " data-teleconsult='" + Teleconsult + "'";
-                                                        BtnWeekData = BtnWeekData + " id='divSlot" + CurDate.ToString("yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture) + Data_1["cs_code"] + "'";
+                                                        BtnWeekData = BtnWeekData + " id='divSlot" + CurDate.AddDays(weeks).ToString("yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture) + Data_1["cs_code"] + STARTSTEP + "'";
                                                         if (TimeFormatCAS.Equals("24"))
                                                         {
                                                             BtnWeekData = BtnWeekData + " data-slot='" + SessionTime.ToString("HH:mm", System.Globalization.CultureInfo.InvariantCulture) + "'";

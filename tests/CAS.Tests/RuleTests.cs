@@ -146,6 +146,31 @@ namespace CAS.Tests
         }
 
         [Fact]
+        public void InternetTokensOfferedStopAtTheUsersAndTheSessionsCounts()
+        {
+            var site = new Site();
+            string session = site.Session(internet: 3, start: 1, step: 2);
+            site.Book(Day, "10:05", site.Patient, session, 2);
+            Assert.Equal(new[] { "1", "3" }, All(site.View("AppToken_DayView_New", Site.Day(Day)), "data-token='([^']+)'"));
+            Assert.Equal(new[] { "1", "3", "1" }, All(site.View("AppWeek_Token_View", Site.Day(Day)), "data-token='([^']+)'").Take(3));
+            site.Book(Day, "10:15", site.Patient, session, 4);
+            site.Book(Day, "10:25", site.Patient, session, 6);
+            string html = site.View("AppToken_DayView_New", Site.Day(Day));
+            Assert.Contains("No Slots Available", html);
+            Assert.DoesNotContain("Book Now", html);
+            string week = site.View("AppWeek_Token_View", Site.Day(Day));
+            Assert.Single(All(week, "(No Slots Available)"));
+            Assert.Equal(18, All(week, "data-token='([^']+)'").Length);
+
+            var full = new Site();
+            session = full.Session(internet: 3, start: 1, step: 2);
+            Site.Sql("update consult_session set ssn_max = 2 where cs_code = @p0", session);
+            full.Book(Day, "10:05", "someone", session, 2);
+            Assert.Equal(new[] { "1" }, All(full.View("AppToken_DayView_New", Site.Day(Day)), "data-token='([^']+)'"));
+            Assert.Equal(new[] { "1", "1", "3" }, All(full.View("AppWeek_Token_View", Site.Day(Day)), "data-token='([^']+)'").Take(3));
+        }
+
+        [Fact]
         public void DayViewReadsItsDateAndDoctor()
         {
             var site = new Site();

@@ -136,7 +136,7 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page, System.Web.Ses
                                 }
                                 if (Sessionchecking["CSC_DESC"] != DBNull.Value)
                                 {
-                                    sessionDetailHtml.AppendLine(Convert.ToString("<tr><td colspan='3' class='SchBalance ScheduleTitle'><div class='ScheduleTitle' style='float:left;'>" + Sessionchecking["CSC_DESC"] + "</div><td></tr>"));
+                                    sessionDetailHtml.AppendLine(Convert.ToString("<tr><td colspan='3' class='SchBalance ScheduleTitle'><div class='ScheduleTitle' style='float:left;'>" + Sessionchecking["CSC_DESC"] + "</div></td></tr>"));
                                 }
                                 if (spShow1)
                                 {
@@ -194,6 +194,7 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page, System.Web.Ses
                                             {
                                                 sessionDetailHtml.AppendLine("<tr>");
                                                 sessionDetailHtml.AppendLine("<td colspan='3' class='NoSlots'> No Slots Available </td></tr>");
+                                                setOneMoreToken = 0;
                                             }
                                             int tokenIndex = 0;
                                             toToken = internetStart - advanceStep;
@@ -224,8 +225,9 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page, System.Web.Ses
                                                         sessionDetailHtml.AppendLine("</tr>");
                                                     }
                                                 }
-                                                else
+                                                else if (setOneMoreToken > 0)
                                                 {
+                                                    setOneMoreToken--;
                                                     double duration = Convert.ToDouble(Sessionchecking["SSN_DURATION"] != DBNull.Value ? Sessionchecking["SSN_DURATION"] : 1);
                                                     if (Sessionchecking["DOD_CON_STARTDT"] != DBNull.Value)
                                                     {
@@ -247,7 +249,7 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page, System.Web.Ses
                                                     slotAttr += " data-mode='F'";
                                                     slotAttr = slotAttr + " data-session='" + Sessionchecking["CS_CODE"] + "'";
                                                     slotAttr = slotAttr + " data-token='" + toToken + "'";
-                                                    slotAttr = slotAttr + " id='divSlot" + Appdate.ToString("yyyyMMdd", CultureInfo.InvariantCulture) + Sessionchecking["cs_code"] + "'";
+                                                    slotAttr = slotAttr + " id='divSlot" + Appdate.ToString("yyyyMMdd", CultureInfo.InvariantCulture) + Sessionchecking["cs_code"] + toToken + "'";
                                                     if (TimeFormatCAS.Equals("24"))
                                                     {
                                                         slotAttr = slotAttr + " data-slot='" + slotTime.ToString("HH:mm", CultureInfo.InvariantCulture) + "'";
