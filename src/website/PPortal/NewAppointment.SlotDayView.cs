@@ -46,7 +46,6 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page, System.Web.Ses
         var objHospitalBLL = new HospitalBLL();
         HospitalDto dto = new HospitalDto();
         System.Text.StringBuilder sblayout = new System.Text.StringBuilder();
-        objCriteria = new Cylaza.Sysatro.CAS.Core.Criteria();
         string isCentralhospital;
         int NoOfAppPerPortalUser = 0;
         int appcount = 0;
@@ -80,14 +79,13 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page, System.Web.Ses
                 {
                     foreach (DataRow dr in dthospholi.Rows)
                     {
-                        string datstrrrr = objGenFunction.GetDateString(Conversions.ToDate(dr["HOD_DATE"]), "dd/MM/yyyy");
-                        DateTime dtt=new DateTime();
-                        objGenFunction.ConvertToDate(datstrrrr, ref dtt, "dd/MM/yyyy");
-                        if (DateTime.Compare(SelectedDate, dtt) == 0)
+                        string hdate = objGenFunction.GetDateString(Conversions.ToDate(dr["HOD_DATE"]), "dd/MM/yyyy");
+                        DateTime HDdate=new DateTime();
+                        objGenFunction.ConvertToDate(hdate, ref HDdate, "dd/MM/yyyy");
+                        if (DateTime.Compare(SelectedDate, HDdate) == 0)
                         {
                             ishospholi = true;
-                            var holreason = Conversions.ToString(!Information.IsDBNull(dr["HOC_DESC"]) ? dr["HOC_DESC"] : "");
-                            strReason = Conversions.ToString(holreason);
+                            strReason = Conversions.ToString(!Information.IsDBNull(dr["HOC_DESC"]) ? dr["HOC_DESC"] : "");
                             break;
                         }
                     }
@@ -297,10 +295,10 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page, System.Web.Ses
                 {
                     if (IsAppointmented)
                     {
-                        string Msss = new Cylaza.Sysatro.CAS.Domain.PortalUserBLL().GetInsurancemessage("PATIENT PORTAL DOCTOR MESSAGE");
-                        if (Msss != null && !Information.IsDBNull(Msss))
+                        string doctorMessage = new Cylaza.Sysatro.CAS.Domain.PortalUserBLL().GetInsurancemessage("PATIENT PORTAL DOCTOR MESSAGE");
+                        if (doctorMessage != null && !Information.IsDBNull(doctorMessage))
                         {
-                            sblayout.Append("<div class='NoSlots'>" + Msss + "</div>");
+                            sblayout.Append("<div class='NoSlots'>" + doctorMessage + "</div>");
                         }
                         else
                         {
@@ -323,10 +321,10 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page, System.Web.Ses
                 }
                 else
                 {
-                    string Msss = new Cylaza.Sysatro.CAS.Domain.PortalUserBLL().GetInsurancemessage("PATIENT PORTAL DOCTOR MESSAGE");
-                    if (Msss != null && !Information.IsDBNull(Msss))
+                    string doctorMessage = new Cylaza.Sysatro.CAS.Domain.PortalUserBLL().GetInsurancemessage("PATIENT PORTAL DOCTOR MESSAGE");
+                    if (doctorMessage != null && !Information.IsDBNull(doctorMessage))
                     {
-                        sblayout.Append("<div class='NoSlots'>" + Msss + "</div>");
+                        sblayout.Append("<div class='NoSlots'>" + doctorMessage + "</div>");
                     }
                     else
                     {
