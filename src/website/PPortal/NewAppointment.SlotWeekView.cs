@@ -33,16 +33,16 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page
 
         DateTime SearchDate = new System.DateTime(); Boolean flag = false, flag2 = false, HDFlag, IsDoctorLeave = false;
         bool bCurDays = true;
-        int j, CoppingDays, MaxPageIndex = 27, Count;
+        int j, skipMinutes, MaxPageIndex = 27, Count;
         int TokenNo = 1;
         string mode = "";
         string HolidayDesc = "";
         string LeaveRemarks = "";
 
-        int copingdays = 6;
+        int lastDayOfWeek = 6;
         int CurrPage = 0;
         int AppOnlineMaxFutDays = 0;
-        bool IsSchedule = false;
+        bool IsAppointmented = false;
         Criteria hospCriteria = new Criteria();
 
         try
@@ -54,7 +54,7 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page
 
 
             CurrPage = Convert.ToInt32(Data["CurPage"].ToString());
-            SearchDate = SearchDate.AddDays(CurrPage * (copingdays + 1));
+            SearchDate = SearchDate.AddDays(CurrPage * (lastDayOfWeek + 1));
 
             PortalUserBLL objPortalBLL = new PortalUserBLL();
             DataTable AppOnlineMaxFutDaysDic = objPortalBLL.GetAdvanceBookingParameter(Convert.ToString(HttpContext.Current.Session["HoCode"]));
@@ -70,12 +70,12 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page
 
             hodto = BLLHospital.Retrieve(criteria).ElementAtOrDefault(0);
 
-            dtSchedule = BLLSchedule.GetScheduleForDoctor(Data["Doctor"], SearchDate, SearchDate.AddDays(copingdays), Data["Hospital"].Trim());
-            dtAppointment = BLLAppointment.GetAppointmentAsDt(Data["Doctor"], SearchDate, SearchDate.AddDays(copingdays), Data["Hospital"].Trim());
-            dtAppointmentBlocking = BLLAppointmentBlocking.GetAppSlotBlockingForDoctor(Data["Hospital"].Trim(), Data["Doctor"], SearchDate, SearchDate.AddDays(copingdays));
+            dtSchedule = BLLSchedule.GetScheduleForDoctor(Data["Doctor"], SearchDate, SearchDate.AddDays(lastDayOfWeek), Data["Hospital"].Trim());
+            dtAppointment = BLLAppointment.GetAppointmentAsDt(Data["Doctor"], SearchDate, SearchDate.AddDays(lastDayOfWeek), Data["Hospital"].Trim());
+            dtAppointmentBlocking = BLLAppointmentBlocking.GetAppSlotBlockingForDoctor(Data["Hospital"].Trim(), Data["Doctor"], SearchDate, SearchDate.AddDays(lastDayOfWeek));
             DataTable dtHDH = new AppointmentBLL().GetHospitalHolidays(Data["Hospital"].Trim());
             strAppWeekView.Append("<div style='width:100%; overflow:visible'>");
-            for (j = 0; j <= copingdays; j++)
+            for (j = 0; j <= lastDayOfWeek; j++)
             {
                 if (DateTime.Compare(SearchDate.AddDays(j), AppFutBookingMaxDate) >= 0)
                 {
@@ -83,23 +83,23 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page
                     break;
                 }
 
-                strAppWeekView.AppendLine("<div class='divDocOuter' style='width:" + (Conversion.Int((100.0 / (copingdays + 1))) - 1) + "%;float:left;margin-left:0.5%;'>");
+                strAppWeekView.AppendLine("<div class='divDocOuter' style='width:" + (Conversion.Int((100.0 / (lastDayOfWeek + 1))) - 1) + "%;float:left;margin-left:0.5%;'>");
 
                 strAppWeekView.AppendLine("<div  class='ScheduleTitle' style=''>" + (SearchDate.AddDays(j)).ToString("dddd<br/>dd MMM yyyy", System.Globalization.CultureInfo.InvariantCulture) + "</div>");
                 Count = 1;
                 TokenNo = 1;
                 flag2 = false;
-                IsSchedule = false;
+                IsAppointmented = false;
                 strAppWeekView.AppendLine("    <div class='DocDiv' id='DocDiv" + (j + 1) + "'>");
                 DataRow[] drSchedule = dtSchedule.Select("[datestring]='" + (SearchDate.AddDays(j)).ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + "'");
                 //hosp holiday//
 
-                DataRow[] dr_SCH = dtHDH.Select("[HOD_DATE]='" + SearchDate.AddDays(j).ToString("d") + "'");
+                DataRow[] drHoliday = dtHDH.Select("[HOD_DATE]='" + SearchDate.AddDays(j).ToString("d") + "'");
 
-                if ((Enumerable.Count(dr_SCH) > 0))
+                if ((Enumerable.Count(drHoliday) > 0))
                 {
                     HDFlag = true;
-                    HolidayDesc = Convert.ToString(!Information.IsDBNull(dr_SCH[0]["HOC_DESC"]) ? dr_SCH[0]["HOC_DESC"] : "");
+                    HolidayDesc = Convert.ToString(!Information.IsDBNull(drHoliday[0]["HOC_DESC"]) ? drHoliday[0]["HOC_DESC"] : "");
                 }
                 else
                 {
@@ -110,17 +110,16 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page
                     strAppWeekView.AppendLine("<table style='width:100%' border='0' cellpadding='0' cellspacing='0' class='tablestyle'>");
                     strAppWeekView.AppendLine("<tr><td colspan='3' class='NoSlots'>Hospital Holiday - " + HolidayDesc + " </td></tr>");
                     strAppWeekView.AppendLine("</table>");
-                    HDFlag = true;
                 }
 
                 else
                 {
                     hospCriteria.Clear();
                     HospitalDto dtoHospital = new HospitalBLL().Retrieve(hospCriteria).ElementAtOrDefault(0);
-                    string ceteralflag = "N";
+                    string isCentralhospital = "N";
                     if (dtoHospital.CentralHospital == true)
                     {
-                        ceteralflag = "Y";
+                        isCentralhospital = "Y";
                     }
                     if ((Enumerable.Count(drSchedule) > 0))
                     {
@@ -129,17 +128,17 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page
                             flag = true;
                             DateTime dt1 = System.Convert.ToDateTime(r["fromTime"]);
 
-                            int BookedCount = new PortalUserBLL().GetAppointmentCount(ceteralflag, Data["Doctor"], Data["Hospital"]);
-                            int limit = new PortalUserBLL().GetAppointmentCountForUser(Convert.ToString( HttpContext.Current.Session["PortalUser"]), SearchDate.AddDays(j), Data["Doctor"]);
-                            if (limit >= BookedCount)
+                            int NoOfAppPerPortalUser = new PortalUserBLL().GetAppointmentCount(isCentralhospital, Data["Doctor"], Data["Hospital"]);
+                            int appcount = new PortalUserBLL().GetAppointmentCountForUser(Convert.ToString( HttpContext.Current.Session["PortalUser"]), SearchDate.AddDays(j), Data["Doctor"]);
+                            if (appcount >= NoOfAppPerPortalUser)
                             {
-                                IsSchedule = true;
+                                IsAppointmented = true;
                                 flag2 = false;
                                 break;
                             }
                             DataTable dtDOL = new AppointmentBLL().GetDoctorsLeaveFortheDay(Data["Doctor"], SearchDate.AddDays(j), Data["Hospital"]);
 
-                            while (Convert.ToDateTime(dt1) <= Convert.ToDateTime(r["ToTime"]))
+                            while (dt1 <= Convert.ToDateTime(r["ToTime"]))
                             {
                                 String strTime = ""; double minutes;
                                 minutes = Conversion.Val(dt1.ToString("HHmm", System.Globalization.CultureInfo.InvariantCulture));
@@ -153,8 +152,8 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page
                                     {
                                         IsDoctorLeave = true;
                                         LeaveRemarks = drLeave[0]["DOC_REMARKS"].ToString();
-                                        CoppingDays = Convert.ToInt32(DateAndTime.DateDiff(DateInterval.Minute, Convert.ToDateTime(drLeave[0]["CSN_STIME"]), Convert.ToDateTime(drLeave[0]["CSN_ETIME"]), Microsoft.VisualBasic.FirstDayOfWeek.Sunday, Microsoft.VisualBasic.FirstWeekOfYear.Jan1));
-                                        Count = Convert.ToInt32((CoppingDays / Convert.ToDouble(r["SlotDuation"])) + 1);
+                                        skipMinutes = Convert.ToInt32(DateAndTime.DateDiff(DateInterval.Minute, Convert.ToDateTime(drLeave[0]["CSN_STIME"]), Convert.ToDateTime(drLeave[0]["CSN_ETIME"]), Microsoft.VisualBasic.FirstDayOfWeek.Sunday, Microsoft.VisualBasic.FirstWeekOfYear.Jan1));
+                                        Count = Convert.ToInt32((skipMinutes / Convert.ToDouble(r["SlotDuation"])) + 1);
                                     }
                                 }
                                 if (IsDoctorLeave)
@@ -173,8 +172,8 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page
                                     DataRow[] blkslots = dtAppointmentBlocking.Select(strFilter);
                                     if ((Enumerable.Count(blkslots) > 0))
                                     {
-                                        CoppingDays = Convert.ToInt32(DateAndTime.DateDiff(DateInterval.Minute, dt1, Convert.ToDateTime(blkslots[0]["AB_AppTo"]), Microsoft.VisualBasic.FirstDayOfWeek.Sunday, Microsoft.VisualBasic.FirstWeekOfYear.Jan1));
-                                        Count = Convert.ToInt32((CoppingDays / Convert.ToDouble(r["SlotDuation"])) + 1);
+                                        skipMinutes = Convert.ToInt32(DateAndTime.DateDiff(DateInterval.Minute, dt1, Convert.ToDateTime(blkslots[0]["AB_AppTo"]), Microsoft.VisualBasic.FirstDayOfWeek.Sunday, Microsoft.VisualBasic.FirstWeekOfYear.Jan1));
+                                        Count = Convert.ToInt32((skipMinutes / Convert.ToDouble(r["SlotDuation"])) + 1);
                                         if (Count > 1)
                                         {
                                             TokenNo = TokenNo + Count - 1;
@@ -186,8 +185,8 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page
 
                                     else if (dt1 >= Convert.ToDateTime(r["BreakStartTime"]) & dt1 < Convert.ToDateTime(r["BreakEndTime"]))
                                     {
-                                        CoppingDays = Convert.ToInt32(DateAndTime.DateDiff(DateInterval.Minute, Convert.ToDateTime(r["BreakStartTime"]), Convert.ToDateTime(r["BreakEndTime"]), Microsoft.VisualBasic.FirstDayOfWeek.Sunday, Microsoft.VisualBasic.FirstWeekOfYear.Jan1));
-                                        Count = Convert.ToInt32((CoppingDays / Convert.ToDouble(r["SlotDuation"])));
+                                        skipMinutes = Convert.ToInt32(DateAndTime.DateDiff(DateInterval.Minute, Convert.ToDateTime(r["BreakStartTime"]), Convert.ToDateTime(r["BreakEndTime"]), Microsoft.VisualBasic.FirstDayOfWeek.Sunday, Microsoft.VisualBasic.FirstWeekOfYear.Jan1));
+                                        Count = Convert.ToInt32((skipMinutes / Convert.ToDouble(r["SlotDuation"])));
                                         if (Count > 1)
                                         {
                                             TokenNo = TokenNo + Count - 1;
@@ -232,17 +231,17 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page
                                         else
                                         {
                                             flag2 = true;
-                                            mode = Convert.ToString("data-date='" + r["datestring"] + "'");
-                                            mode = Convert.ToString(mode + " data-doc='" + r["DocCode"] + "'");
+                                            mode = "data-date='" + r["datestring"] + "'";
+                                            mode = mode + " data-doc='" + r["DocCode"] + "'";
                                             mode = mode + " data-slot='" + dt1.ToString("HH:mm", System.Globalization.CultureInfo.InvariantCulture) + "'";
-                                            mode = Convert.ToString(mode + " data-Sch='" + r["ScheduleCode"] + "'");
+                                            mode = mode + " data-Sch='" + r["ScheduleCode"] + "'";
                                             mode += " data-mode='F'";
                                             mode = mode + " id='divSlot" + SearchDate.AddDays(j).ToString("yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture) + dt1.ToString("HHmm", System.Globalization.CultureInfo.InvariantCulture) + TokenNo + "'";
-                                            mode = mode + " data-token='" + Convert.ToString(TokenNo) + "'";
-                                            mode = Convert.ToString(mode + " data-duration='" + r["SlotDuation"] + "'");
+                                            mode = mode + " data-token='" + TokenNo + "'";
+                                            mode = mode + " data-duration='" + r["SlotDuation"] + "'";
                                             if (!(Information.IsDBNull(r["OPDC_CODE"])))
                                             {
-                                                mode = Convert.ToString(mode + " data-OPDCode='" + r["OPDC_CODE"] + "'");
+                                                mode = mode + " data-OPDCode='" + r["OPDC_CODE"] + "'";
                                             }
                                             double GraceDays = Conversion.Val(HttpContext.Current.Session["GraceDays"]);
                                             string sSPClass = "slot_box_text_2  ";
@@ -292,12 +291,12 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page
                     }
                     else if (!flag2)
                     {
-                        if (IsSchedule)
+                        if (IsAppointmented)
                         {
-                            string HoHolidayMsg = new PortalUserBLL().GetInsurancemessage("PATIENT PORTAL DOCTOR MESSAGE");
-                            if (HoHolidayMsg != null)
+                            string doctorMessage = new PortalUserBLL().GetInsurancemessage("PATIENT PORTAL DOCTOR MESSAGE");
+                            if (doctorMessage != null)
                             {
-                                strAppWeekView.Append("<div class='NoSlots'>" + HoHolidayMsg + "</div>");
+                                strAppWeekView.Append("<div class='NoSlots'>" + doctorMessage + "</div>");
                             }
                             else
                             {
@@ -325,8 +324,7 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page
         }
         catch (Exception ex)
         {
-            Exception errException = ex;
-            genFn.AddToLogFile("Method : " + System.Reflection.MethodBase.GetCurrentMethod().Name + " , Exception: " + ex.Message + " Exception Path : " + HttpContext.Current.Request.RawUrl, errException);
+            genFn.AddToLogFile("Method : " + System.Reflection.MethodBase.GetCurrentMethod().Name + " , Exception: " + ex.Message + " Exception Path : " + HttpContext.Current.Request.RawUrl, ex);
             retHtml = ex.Message;
         }
         return retHtml;
