@@ -22,17 +22,17 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page, System.Web.Ses
     public static string AppToken_DayView_New(Dictionary<string, string> Data, string TimeFormatCAS)
     {
         AppointmentBLL objAppointmentBLL = new AppointmentBLL();
-        AppBlockBLL objAppblockblll = new AppBlockBLL();
+        AppBlockBLL objAppBlockBLL = new AppBlockBLL();
         string dayViewHtml;
         DataTable dtAppBksFinal = new DataTable();
-        DataTable dtSchoppings;
+        DataTable dtDoctorLeave;
         DataTable dtHospitalHoliday;
         DataTable dtAppBlocking = new DataTable();
         StringBuilder sessionDetailHtml = new StringBuilder();
         int toToken = 1;
-        bool spShow1 = false;
+        bool IsDoctorLeave = false;
         string DrSpeciality = "";
-        int setMinusTokenCnt = 0;
+        int blockedTokens = 0;
         string tablestyle = "<table style='width:100%' border='0' cellpadding='0' cellspacing='0' class='tablestyle'>";
         string SpeLeaveRemarks = "";
         bool IsHoliday = false;
@@ -68,9 +68,9 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page, System.Web.Ses
                 }
             }
 
-            dtSchoppings = new AppointmentBLL().GetDoctorsLeaveFortheDay(Data["Doctor"], Appdate, Data["Hospital"].Trim());
+            dtDoctorLeave = new AppointmentBLL().GetDoctorsLeaveFortheDay(Data["Doctor"], Appdate, Data["Hospital"].Trim());
             dtHospitalHoliday = new AppointmentBLL().GetHospitalHolidays(Data["Hospital"].Trim());
-            dtAppBlocking = objAppblockblll.GetAppSlotBlockingForDoctor(Data["Hospital"], Data["Doctor"], Appdate, Appdate);
+            dtAppBlocking = objAppBlockBLL.GetAppSlotBlockingForDoctor(Data["Hospital"], Data["Doctor"], Appdate, Appdate);
             dtAppBksFinal = objAppointmentBLL.GetAppointmentAsDtForApi(Data["Doctor"], Appdate, Appdate, Data["Hospital"].Trim());
 
             if (dtHospitalHoliday != null && dtHospitalHoliday.Rows.Count > 0)
@@ -125,45 +125,45 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page, System.Web.Ses
                             sessionDetailHtml.AppendLine(tablestyle);
                             foreach (DataRow Sessionchecking in sessions)
                             {
-                                if (dtSchoppings.Rows.Count > 0)
+                                if (dtDoctorLeave.Rows.Count > 0)
                                 {
-                                    DataRow[] drDrLeave = dtSchoppings.Select(Convert.ToString("[DO_CODE]='" + Data["Doctor"] + "'" + " AND [CS_CODE]='" + Sessionchecking["CS_CODE"] + "'"));
+                                    DataRow[] drDrLeave = dtDoctorLeave.Select("[DO_CODE]='" + Data["Doctor"] + "'" + " AND [CS_CODE]='" + Sessionchecking["CS_CODE"] + "'");
                                     if (drDrLeave.Count() > 0)
                                     {
-                                        spShow1 = true;
+                                        IsDoctorLeave = true;
                                         SpeLeaveRemarks = drDrLeave[0]["DOC_REMARKS"].ToString();
                                     }
                                 }
                                 if (Sessionchecking["CSC_DESC"] != DBNull.Value)
                                 {
-                                    sessionDetailHtml.AppendLine(Convert.ToString("<tr><td colspan='3' class='SchBalance ScheduleTitle'><div class='ScheduleTitle' style='float:left;'>" + Sessionchecking["CSC_DESC"] + "</div></td></tr>"));
+                                    sessionDetailHtml.AppendLine("<tr><td colspan='3' class='SchBalance ScheduleTitle'><div class='ScheduleTitle' style='float:left;'>" + Sessionchecking["CSC_DESC"] + "</div></td></tr>");
                                 }
-                                if (spShow1)
+                                if (IsDoctorLeave)
                                 {
                                     sessionDetailHtml.AppendLine(" <tr><td colspan='3' class='NoSlots'>");
                                     sessionDetailHtml.AppendLine("Doctor on Leave");
                                     sessionDetailHtml.AppendLine("</td></tr>");
-                                    spShow1 = false;
+                                    IsDoctorLeave = false;
                                 }
                                 else
                                 {
 
                                     int countForToken = new PortalUserBLL().GetAppointmentCountForToken(Convert.ToString(Sessionchecking["CS_CODE"]), Appdate, Data["Doctor"]);
-                                    string tokenRange = "";
-                                    tokenRange = "[AB_DoctorCode]='" + Data["Doctor"] + "' ";
-                                    tokenRange = tokenRange + "and [AB_SessionCode]='" + Sessionchecking["CS_CODE"] + "'";
-                                    DataRow[] drAppBlock = dtAppBlocking.Select(tokenRange);
-                                    setMinusTokenCnt = 0;
+                                    string blockFilter = "";
+                                    blockFilter = "[AB_DoctorCode]='" + Data["Doctor"] + "' ";
+                                    blockFilter = blockFilter + "and [AB_SessionCode]='" + Sessionchecking["CS_CODE"] + "'";
+                                    DataRow[] drAppBlock = dtAppBlocking.Select(blockFilter);
+                                    blockedTokens = 0;
                                     if (drAppBlock.Count() > 0)
                                     {
                                         foreach (DataRow drApp in drAppBlock)
                                         {
-                                            setMinusTokenCnt = setMinusTokenCnt + Convert.ToInt32(Math.Round(Conversion.Val(drApp["APN_TOTOKEN"] + "") - Conversion.Val(drApp["APN_FROMTOKEN"] + "") + 1.0));
+                                            blockedTokens = blockedTokens + Convert.ToInt32(Math.Round(Conversion.Val(drApp["APN_TOTOKEN"] + "") - Conversion.Val(drApp["APN_FROMTOKEN"] + "") + 1.0));
                                         }
                                     }
 
                                     int totalTokens = Convert.ToInt32(Sessionchecking["Total"] != DBNull.Value ? Sessionchecking["Total"] : 0);
-                                    totalTokens = totalTokens - setMinusTokenCnt;
+                                    totalTokens = totalTokens - blockedTokens;
                                     int internetTokens = Convert.ToInt32(Sessionchecking["SSN_INETTOKEN"] != DBNull.Value ? Sessionchecking["SSN_INETTOKEN"] : 0);
                                     int advanceStep = Convert.ToInt32(Sessionchecking["SSN_ADVSTEP"] != DBNull.Value ? Sessionchecking["SSN_ADVSTEP"] : 0);
                                     int internetStart = Convert.ToInt32(Sessionchecking["SSN_INETSTART"] != DBNull.Value ? Sessionchecking["SSN_INETSTART"] : 0);
@@ -282,7 +282,7 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page, System.Web.Ses
                         }
                         else
                         {
-                            sessionDetailHtml.AppendLine("<table style='width:100%' border='0' cellpadding='0' cellspacing='0' class='tablestyle'>");
+                            sessionDetailHtml.AppendLine(tablestyle);
                             sessionDetailHtml.AppendLine("<tr><td colspan='3' class='NoSlots'> Doctor doesn't have Session </td></tr>");
                             sessionDetailHtml.AppendLine("</table>");
                         }
@@ -290,7 +290,7 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page, System.Web.Ses
                 }
                 else
                 {
-                    sessionDetailHtml.AppendLine("<table style='width:100%' border='0' cellpadding='0' cellspacing='0' class='tablestyle'>");
+                    sessionDetailHtml.AppendLine(tablestyle);
                     sessionDetailHtml.AppendLine("<tr><td colspan='3' class='NoSlots'> Doctor doesn't have Consultation </td></tr>");
                     sessionDetailHtml.AppendLine("</table>");
                 }
@@ -299,8 +299,7 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page, System.Web.Ses
         }
         catch (Exception ex)
         {
-            GenFunction genFunc = new GenFunction();
-            genFunc.AddToLogFile("Method : " + System.Reflection.MethodBase.GetCurrentMethod().Name + " , Exception: " + ex.Message + " Exception Path : " + HttpContext.Current.Request.RawUrl, ex, "", "");
+            genFunctions.AddToLogFile("Method : " + System.Reflection.MethodBase.GetCurrentMethod().Name + " , Exception: " + ex.Message + " Exception Path : " + HttpContext.Current.Request.RawUrl, ex, "", "");
             dayViewHtml = ex.ToString();
         }
         return dayViewHtml;
