@@ -26,7 +26,7 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page
             HospitalDto hosDTO = new HospitalDto();
             ScheduleBLL SchBLL = new ScheduleBLL();
             AppointmentBLL SlotBll = new AppointmentBLL();
-            DoctorBLL objdocotorbll = new DoctorBLL();
+            DoctorBLL objDoctorBLL = new DoctorBLL();
             AppBlockBLL ObjApBLL = new AppBlockBLL();
             DateTime CurDate = default(DateTime); DateTime MaxdDate = default(DateTime);
             if (!_genFun.ConvertToDate(Data["Date"], ref CurDate, "dd/MM/yyyy"))
@@ -37,36 +37,36 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page
             {
                 MaxdDate = DateTime.Today;
             }
-            int Page = 0; int Slots_Doc = 6; int weeks; int STARTSTEP = 1;
-            bool null_val_chek = false; bool flag_Val_Chk = true; bool hos_holiday_chk = false;
-            string hos_holidy = ""; string SpecialityCode = ""; string DOC_DESC = ""; string remarks = "";
+            int AppOnlineMaxFutDays = 0; int lastDayOfWeek = 6; int weeks; int STARTSTEP = 1;
+            bool IsDoctorLeave = false; bool bCurDays = true; bool hos_holiday_chk = false;
+            string HolidayDesc = ""; string SpecialityCode = ""; string DOC_DESC = ""; string remarks = "";
             int TotalAppointmentCount = 0; string class1 = ""; string BtnWeekData = "";
             DateTime SessionTime = default(DateTime); DateTime strt_time = default(DateTime);
-            CurDate = CurDate.AddDays((int)Math.Round(Conversion.Val(Data["CurPage"].Trim())) * (Slots_Doc + 1));
+            CurDate = CurDate.AddDays((int)Math.Round(Conversion.Val(Data["CurPage"].Trim())) * (lastDayOfWeek + 1));
             System.Data.DataTable dtwrkparam = new Cylaza.Sysatro.CAS.Domain.PortalUserBLL().GetAdvanceBookingParameter(Conversions.ToString(HttpContext.Current.Session["HoCode"]));
             if (!(Information.IsNothing(dtwrkparam)))
             {
                 if (((dtwrkparam.Rows.Count > 0) && !(Information.IsDBNull(dtwrkparam.Rows[0]["MHN_MAXFUTUREAPPOINTDAYS"]))))
                 {
-                    Page = Conversions.ToInteger(dtwrkparam.Rows[0]["MHN_MAXFUTUREAPPOINTDAYS"]);
+                    AppOnlineMaxFutDays = Conversions.ToInteger(dtwrkparam.Rows[0]["MHN_MAXFUTUREAPPOINTDAYS"]);
                 }
             }
-            MaxdDate = MaxdDate.AddDays(Page);
+            MaxdDate = MaxdDate.AddDays(AppOnlineMaxFutDays);
             hosDTO = offBLL.Retrieve(criUtil).ElementAtOrDefault(0);
-            DataTable dtDoctorSchedule = SchBLL.GetScheduleForDoctor(Data["Doctor"], CurDate, CurDate.AddDays(Slots_Doc), Data["Hospital"].Trim());
-            DataTable dtExistingAppointment = SlotBll.GetAppointmentAsDt(Data["Doctor"], CurDate, CurDate.AddDays(Slots_Doc), Data["Hospital"].Trim());
-            DataTable dtDoctorSlotAllocate = ObjApBLL.GetAppSlotBlockingForDoctor(Data["Hospital"].Trim(), Data["Doctor"], CurDate, CurDate.AddDays(Slots_Doc));
+            DataTable dtDoctorSchedule = SchBLL.GetScheduleForDoctor(Data["Doctor"], CurDate, CurDate.AddDays(lastDayOfWeek), Data["Hospital"].Trim());
+            DataTable dtExistingAppointment = SlotBll.GetAppointmentAsDt(Data["Doctor"], CurDate, CurDate.AddDays(lastDayOfWeek), Data["Hospital"].Trim());
+            DataTable dtAppBlocking = ObjApBLL.GetAppSlotBlockingForDoctor(Data["Hospital"].Trim(), Data["Doctor"], CurDate, CurDate.AddDays(lastDayOfWeek));
             //Hospital Holiday 
             DataTable dtHosHolidays = new Cylaza.Sysatro.CAS.Domain.AppointmentBLL().GetHospitalHolidays(Data["Hospital"].Trim());
             System.Text.StringBuilder output = new System.Text.StringBuilder();
             output.Append("<div style='width:100%; overflow:visible'>");
-            for (weeks = 0; weeks <= Slots_Doc; weeks++)
+            for (weeks = 0; weeks <= lastDayOfWeek; weeks++)
             {
                 if (DateTime.Compare(CurDate.AddDays(weeks), MaxdDate) >= 0)
                 {
-                    flag_Val_Chk = false; break;
+                    bCurDays = false; break;
                 }
-                output.AppendLine("<div class='divDocOuter' style='width:" + (Conversion.Int(100d / (Slots_Doc + 1)) - 0.5) + "%;float:left;margin-left:0.3%;border-right: 2px solid white;'>");
+                output.AppendLine("<div class='divDocOuter' style='width:" + (Conversion.Int(100d / (lastDayOfWeek + 1)) - 0.5) + "%;float:left;margin-left:0.3%;border-right: 2px solid white;'>");
                 output.AppendLine("<div  class='ScheduleTitle' style=''>" + CurDate.AddDays(weeks).ToString("dddd<br/>dd MMM yyyy", System.Globalization.CultureInfo.InvariantCulture) + "</div>");
                 output.AppendLine("    <div class='DocDiv' id='DocDiv" + (weeks + 1) + "' style='margin-left:0%;'>");
                 DataTable objDatatable;
@@ -76,7 +76,7 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page
                 if (Enumerable.Count(Res1) > 0)
                 {
                     hos_holiday_chk = true;
-                    hos_holidy = Conversions.ToString(!Information.IsDBNull(Res1[0]["HOC_DESC"]) ? Res1[0]["HOC_DESC"] : "");
+                    HolidayDesc = Conversions.ToString(!Information.IsDBNull(Res1[0]["HOC_DESC"]) ? Res1[0]["HOC_DESC"] : "");
                 }
                 else
                 {
@@ -85,7 +85,7 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page
                 if (hos_holiday_chk)
                 {
                     output.AppendLine("<table style='width:100%' border='0' cellpadding='0' cellspacing='0' class='tablestyle'>");
-                    output.AppendLine("<tr><td colspan='3' class='NoSlots'>Hospital Holiday - " + hos_holidy + " </td></tr>");
+                    output.AppendLine("<tr><td colspan='3' class='NoSlots'>Hospital Holiday - " + HolidayDesc + " </td></tr>");
                     output.AppendLine("</table>");
                 }
                 else
@@ -116,20 +116,20 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page
                                     if (objDatatable.Rows.Count > 0)
                                     {
                                         DataRow[] Res;
-                                        Res = objDatatable.Select(Conversions.ToString(("[DO_CODE]='" + Data["Doctor"] + "' AND [CS_CODE]='" + Data_1["CS_CODE"] + "'")));
+                                        Res = objDatatable.Select("[DO_CODE]='" + Data["Doctor"] + "' AND [CS_CODE]='" + Data_1["CS_CODE"] + "'");
                                         if (Enumerable.Count(Res) > 0)
                                         {
-                                            null_val_chek = true;
+                                            IsDoctorLeave = true;
                                             remarks = Res[0]["DOC_REMARKS"].ToString();
                                         }
                                     }
-                                    if (null_val_chek == true)
+                                    if (IsDoctorLeave == true)
                                     {
                                         output.AppendLine(" <div class='NoSlots' style=''>");
                                         output.AppendLine("Doctor on Leave");
                                         output.AppendLine("</div>");
                                         output.AppendLine("<div class='Session' style='margin-top: 4px;' >" + Data_1["CSC_DESC"] + "</div>");
-                                        null_val_chek = false;
+                                        IsDoctorLeave = false;
                                     }
                                     else
                                     {
@@ -164,13 +164,13 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page
                                             {
                                                 if (Operators.ConditionalCompareObjectGreater(SSN_INETTOKEN, EXistingCount, false))
                                                 {
-                                                    object total;
-                                                    object se;
-                                                    total = Operators.SubtractObject(SSN_MAX, appcount);
-                                                    se = Operators.SubtractObject(SSN_INETTOKEN, EXistingCount);
-                                                    if (Operators.ConditionalCompareObjectLess(total, se, false))
-                                                        se = total;
-                                                    TotalAppointmentCount = Conversions.ToInteger(se);
+                                                    object remainingTokens;
+                                                    object allowedTokens;
+                                                    remainingTokens = Operators.SubtractObject(SSN_MAX, appcount);
+                                                    allowedTokens = Operators.SubtractObject(SSN_INETTOKEN, EXistingCount);
+                                                    if (Operators.ConditionalCompareObjectLess(remainingTokens, allowedTokens, false))
+                                                        allowedTokens = remainingTokens;
+                                                    TotalAppointmentCount = Conversions.ToInteger(allowedTokens);
                                                 }
                                                 else
                                                 {
@@ -188,16 +188,16 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page
                                                     SearchExpression = "[apbk_doctorcode]='" + Data["Doctor"] + "' and  [apbk_appcancel]='N' and ";
                                                     SearchExpression = SearchExpression + " [APBK_SESSIONCODE]='" + Data_1["cs_code"] + "' and [APBK_APPTOKEN]=" + STARTSTEP;
                                                     SearchExpression = SearchExpression + " AND [APBK_CAPPDATE]='" + CurDate.AddDays(weeks).ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + "'";
-                                                    DataRow[] ressecexist = dtExistingAppointment.Select(SearchExpression);
+                                                    DataRow[] drBooked = dtExistingAppointment.Select(SearchExpression);
                                                     string Check_Con_Hrs;
                                                     Check_Con_Hrs = "";
-                                                    if (Enumerable.Count(ressecexist) > 0)
+                                                    if (Enumerable.Count(drBooked) > 0)
                                                     {
                                                     }
                                                     else if (TotalAppointmentCount > 0)
                                                     {
                                                         TotalAppointmentCount = TotalAppointmentCount - 1;
-                                                        var slotIntervel = Information.IsDBNull(Data_1["SSN_DURATION"]) ? 1 : Data_1["SSN_DURATION"];
+                                                        var duration = Information.IsDBNull(Data_1["SSN_DURATION"]) ? 1 : Data_1["SSN_DURATION"];
                                                         if (!Information.IsDBNull(Data_1["DOD_CON_STARTDT"]))
                                                         {
                                                             Check_Con_Hrs = _genFun.GetDateString(Conversions.ToDate(Data_1["DOD_CON_STARTDT"]), "dd/MM/yyyy hh:mm tt");
@@ -207,18 +207,18 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page
                                                             Check_Con_Hrs = _genFun.GetDateString(Conversions.ToDate(Data_1["CSN_STIME"]), "dd/MM/yyyy hh:mm tt");
                                                         }
                                                         _genFun.ConvertToDate(Check_Con_Hrs, ref strt_time, "dd/MM/yyyy hh:mm tt");
-                                                        if (Operators.ConditionalCompareObjectNotEqual(slotIntervel, 0, false))
+                                                        if (Operators.ConditionalCompareObjectNotEqual(duration, 0, false))
                                                         {
-                                                            SessionTime = strt_time.AddMinutes(Conversions.ToDouble(Operators.MultiplyObject((STARTSTEP - 1), slotIntervel)));
+                                                            SessionTime = strt_time.AddMinutes(Conversions.ToDouble(Operators.MultiplyObject((STARTSTEP - 1), duration)));
                                                         }
                                                         class1 = "FreeWeekSlot slot_box_text_2 BookNow";
                                                         
                                                         output.AppendLine("<tr>");
                                                         BtnWeekData = "data-date='" + CurDate.AddDays(weeks).ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + "'";
                                                         BtnWeekData = BtnWeekData + " data-doc='" + Data["Doctor"] + "'";
-                                                        BtnWeekData = BtnWeekData + " data-mode='"+ "F" +"'";
+                                                        BtnWeekData = BtnWeekData + " data-mode='F'";
                                                         BtnWeekData = BtnWeekData + " data-session='" + Data_1["CS_CODE"] + "'";
-                                                        BtnWeekData = BtnWeekData + " data-token='" + Conversions.ToString(STARTSTEP) + "'";
+                                                        BtnWeekData = BtnWeekData + " data-token='" + STARTSTEP + "'";
                                                         BtnWeekData = BtnWeekData + " data-teleconsult='" + Teleconsult + "'";
                                                         BtnWeekData = BtnWeekData + " id='divSlot" + CurDate.AddDays(weeks).ToString("yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture) + Data_1["cs_code"] + STARTSTEP + "'";
                                                         if (TimeFormatCAS.Equals("24"))
@@ -267,7 +267,7 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page
                 output.AppendLine("</div>");
             }
 
-            if (!(flag_Val_Chk))
+            if (!(bCurDays))
             {
                 output.AppendLine("<div class='NoSlots' style='width:90%'> No Schedule Found </div>");
             }
@@ -312,7 +312,7 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page
         imgPath = path + "/PPImages/";
         FTPPath = FTPPath.TrimEnd(new char[] { '/' });
         savePath = savePath.TrimEnd(new char[] { '/' });
-        ftpsavePath = (savePath + "/" + imgPath).ToString();
+        ftpsavePath = savePath + "/" + imgPath;
         dt = new Cylaza.Sysatro.CAS.Domain.PortalUserBLL().GetUploadedData(cmbDoctor.SelectedValue);
         if (dt.Rows.Count > 0)
         {
