@@ -45,7 +45,7 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page
         int iTokens = 0;
         bool bRed = false;
         bool bDocOnLeave = false;
-        string sDRemakrs = "";
+        string sDRemarks = "";
 
         try
         {
@@ -73,7 +73,7 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page
                     if (DoctorHaveConsultation(item.DoCode, dDate, dtoHos.HospitalCode) == true)
                     {
                         iCTokens = iCTokens + 1;
-                        iTCnt = Convert.ToInt32((iTotals < iTotalWidth ? iTotals : iTotalWidth));
+                        iTCnt = iTotals < iTotalWidth ? iTotals : iTotalWidth;
                         strCell.AppendLine("<div class='divDocOuter'>");
 
                         strCell.AppendLine("<div title='Dr. " + Strings.StrConv((item.DocName.Trim() + " (" + item.Speciality.Trim()), VbStrConv.ProperCase, 0) + ")' class='ScheduleTitle'>Dr. " + Strings.StrConv((item.DocName.Trim() + " (" + item.Speciality.Trim()), VbStrConv.ProperCase, 0) + ") on " + fn.GetDateString(dDate, "dd MMMM yyyy, dddd") + "</div>");
@@ -88,7 +88,7 @@ public partial class PPortal_NewAppointment : System.Web.UI.Page
                                 if (dtLeave.Count() > 0)
                                 {
                                     bDocOnLeave = true;
-                                    sDRemakrs = dtLeave[0]["DOC_REMARKS"].ToString();
+                                    sDRemarks = dtLeave[0]["DOC_REMARKS"].ToString();
                                 }
                             }
                             bSession = true;
