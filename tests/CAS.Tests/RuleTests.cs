@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using System.Linq;
 using Xunit;
-using static CAS.Tests.JobTests;
+using static CAS.Tests.PageTests;
 
 namespace CAS.Tests
 {

@@ -7,8 +7,8 @@ using Xunit;
 
 namespace CAS.Tests
 {
-    /// <summary>Each job of the New Appointment page, through the running site.</summary>
-    public class JobTests
+    /// <summary>Each view and control of the New Appointment page, through the running site.</summary>
+    public class PageTests
     {
         public static readonly DateTime Day = DateTime.Today.AddDays(2);
 
